@@ -69,6 +69,7 @@ namespace BrilaLix.renviNo.Uninstaller
                 Graphics g = Graphics.FromHwnd(IntPtr.Zero);
                 IntPtr desktop = g.GetHdc();
                 int dpi = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
+                g.ReleaseHdc(desktop);
                 InitializeComponent(dpi);
 
                 Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
