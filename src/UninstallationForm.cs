@@ -70,6 +70,7 @@ namespace BrilaLix.renviNo.Uninstaller
                 IntPtr desktop = g.GetHdc();
                 int dpi = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
                 g.ReleaseHdc(desktop);
+                g.Dispose();
                 InitializeComponent(dpi);
 
                 Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);

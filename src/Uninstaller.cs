@@ -66,7 +66,7 @@ namespace BrilaLix.renviNo.Uninstaller
 
         /// <summary>
         /// Copies the uninstaller with its config, tag, logger and library DLLs, and logo, then
-        /// relaunches it with no arguments, so /u and Keep_App are not passed on to the copy.
+        /// relaunches it with /u and Keep_App as given, and without /tmp, so the copy runs the uninstall.
         /// </summary>
         private static void CopyAndRunUninstallerFromTemp()
         {
@@ -101,6 +101,7 @@ namespace BrilaLix.renviNo.Uninstaller
             Logger.Info("All files copied, starting File exectuion from temp path");
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo.FileName = exeDestPath;
+            p.StartInfo.Arguments = (sIsUninstallDuringUpgrade ? "/u " : "") + (sIsToKeepAppData ? "Keep_App" : "");
             Logger.Info("Starting uninstaller process from temp path");
             p.Start();
             Logger.Info("CopyAndRunUninstallerFromTemp End");

@@ -98,11 +98,14 @@ namespace BrilaLix.renviNo.Uninstaller.Tests
             Assert.Contains("Deleting folder " + root + "/install", Read(Log));
         }
 
+        /// <summary>
+        /// The copy is given the other arguments.
+        /// </summary>
         [Fact]
         public void TmpRunsTheUninstallFromACopyInTemp()
         {
             Install();
-            Assert.Equal(0, Run("/tmp"));
+            Assert.Equal(0, Run("/tmp Keep_App"));
             for (int i = 0; i < 300 && !Read(Log).Contains("returing with exit code 0"); i++)
             {
                 Thread.Sleep(100);
@@ -112,6 +115,7 @@ namespace BrilaLix.renviNo.Uninstaller.Tests
             {
                 Assert.True(Exists("tmp/" + copied), copied);
             }
+            Assert.True(Exists("tmp/BrilaLixSetup/Android/Data.vdi"));
         }
 
         [Fact]
