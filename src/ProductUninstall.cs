@@ -110,7 +110,7 @@ namespace BrilaLix.renviNo.Uninstaller
                     // info is backed up either way.
                     if (bsdata.PreserveAndroidUserData(dataDir))
                     {
-                        bsdata.PreserveGadgerUserData(dataDir);
+                        bsdata.PreserveGadgetUserData(dataDir);
                     }
                     bsdata.BackUpUserInfo();
                 }
@@ -139,12 +139,12 @@ namespace BrilaLix.renviNo.Uninstaller
             {
                 // The start event is sent asynchronously so it does not delay the uninstall, while
                 // the completion event below is sent synchronously before the process exits.
-                InstallationalStats.SentInstallEventAsync(InstallType.UNINSTALL.ToString(), InstallStatus.STARTED.ToString());
+                InstallationalStats.SendInstallEventAsync(InstallType.UNINSTALL.ToString(), InstallStatus.STARTED.ToString());
             }
             bwUninstallProduct.ReportProgress(5, UninstallationStages.STOPPING_BRILALIX.ToString());
             // Reads install and data paths from the registry; this must happen before the registry
             // keys are deleted later in this method.
-            AssignBrilalixEnviroment();
+            AssignBrilalixEnvironment();
             if (Oem.Instance.IsAddMessagingSupport)
             {
                 InstallerUtils.InstallerUtils.AddMessagingSupport();
@@ -243,7 +243,7 @@ namespace BrilaLix.renviNo.Uninstaller
         /// gameManagerDir stays null for OEMs without game manager data, and that null is passed on
         /// to folder deletion.
         /// </summary>
-        public void AssignBrilalixEnviroment()
+        public void AssignBrilalixEnvironment()
         {
             Logger.Info("AssignBrilalixEnvironment start");
             installDir = RegistryManager.Instance.InstallDir;

@@ -42,7 +42,7 @@ namespace BrilaLix.renviNo.Common
             }
         }
 
-        public static void SentInstallEventAsync(string installType, string status)
+        public static void SendInstallEventAsync(string installType, string status)
         {
             ThreadPool.QueueUserWorkItem(delegate { SendInstallEvent(installType, status); });
         }
