@@ -152,13 +152,13 @@ namespace BrilaLix.renviNo.Uninstaller
                 else if (arg.Equals("/tmp", StringComparison.OrdinalIgnoreCase) ||
                          arg.Equals("-tmp", StringComparison.OrdinalIgnoreCase) ||
                          arg.Equals(":tmp", StringComparison.OrdinalIgnoreCase))
-{
+                {
                     Logger.Info("Argument provided to copy and run uninstaller from temp folder");
                     sIsCopyToTempAndRun = true;
                 }
                 // A plain if, not else-if, though the same argument cannot match both branches.
                 if (arg.Equals("Keep_App", StringComparison.OrdinalIgnoreCase))
-{
+                {
                     Logger.Info("Argument provided to save the app data");
                     sIsToKeepAppData = true;
                 }
