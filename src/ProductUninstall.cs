@@ -80,9 +80,8 @@ namespace BrilaLix.renviNo.Uninstaller
             // so the uninstall goes on.
             try
             {
-                string s = string.Format("{0}/uninstallfeedback?guid={1}&ver={2}", Common.Strings.ChannelsUrl,
-                                         RegistryManager.Instance.UserGuid, "2.5.83.6332");
-                Process.Start(s);
+                Process.Start(string.Format("{0}/uninstallfeedback?guid={1}&ver={2}", Common.Strings.ChannelsUrl,
+                                            RegistryManager.Instance.UserGuid, "2.5.83.6332"));
             }
             catch (Exception ex)
             {
@@ -164,10 +163,10 @@ namespace BrilaLix.renviNo.Uninstaller
             serv.UninstallBrilalixServices();
 
             bwUninstallProduct.ReportProgress(80, UninstallationStages.REMOVING_BRILALIX_FOLDERS.ToString());
-            System.ComponentModel.BindingList<string> d = Oem.Instance.DeleteDesktopShortcutFileNames;
-            if (d.Count > 0)
+            System.ComponentModel.BindingList<string> shortcutFileNames = Oem.Instance.DeleteDesktopShortcutFileNames;
+            if (shortcutFileNames.Count > 0)
             {
-                foreach (string shortcutFile in d)
+                foreach (string shortcutFile in shortcutFileNames)
                 {
                     InstallerUtils.InstallerUtils.DeleteStartLauncherShortcut(shortcutFile);
                     InstallerUtils.InstallerUtils.DeleteStartMenuShortcut(shortcutFile);

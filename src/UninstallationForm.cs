@@ -143,8 +143,8 @@ namespace BrilaLix.renviNo.Uninstaller
 
             lblUninstallationText = new Label();
             lblUninstallationText.AutoSize = false;
-            lblUninstallationText.Font = new Font(SystemFonts.DefaultFont.ToString(), (float)RearrangePixel(16),
-                                                            FontStyle.Regular, GraphicsUnit.Pixel, (byte)0);
+            lblUninstallationText.Font = new Font(SystemFonts.DefaultFont.ToString(), RearrangePixel(16),
+                                                            FontStyle.Regular, GraphicsUnit.Pixel, 0);
             lblUninstallationText.Location = new Point(pictureBox1.Right + RearrangePixel(15), RearrangePixel(20));
             lblUninstallationText.Name = "lblUninstallationText";
             lblUninstallationText.Size = new System.Drawing.Size(formWidth - (pictureBox1.Right + RearrangePixel(30)),
@@ -163,8 +163,8 @@ namespace BrilaLix.renviNo.Uninstaller
             lblUninstallationStage = new Label();
             lblUninstallationStage.AutoSize = false;
             lblUninstallationStage.Text = "Removing BrilaLix";
-            lblUninstallationStage.Font = new Font(SystemFonts.DefaultFont.ToString(), (float)RearrangePixel(15),
-                                                            FontStyle.Regular, GraphicsUnit.Pixel, (byte)0);
+            lblUninstallationStage.Font = new Font(SystemFonts.DefaultFont.ToString(), RearrangePixel(15),
+                                                            FontStyle.Regular, GraphicsUnit.Pixel, 0);
             lblUninstallationStage.Location = new System.Drawing.Point(RearrangePixel(15),
                                                                        uninstallationProgressBar.Top - RearrangePixel(25));
             lblUninstallationStage.Name = "lblUninstallationStage";

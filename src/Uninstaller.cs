@@ -57,7 +57,7 @@ namespace BrilaLix.renviNo.Uninstaller
             Application.SetCompatibleTextRenderingDefault(false);
             // The form starts the uninstall in its constructor; it is not passed to
             // Application.Run so it can stay hidden during upgrades.
-            UninstallationForm uninstallerForm = new UninstallationForm(sIsUninstallDuringUpgrade, sIsToKeepAppData);
+            new UninstallationForm(sIsUninstallDuringUpgrade, sIsToKeepAppData);
             Application.Run();
 
             Logger.Info("the uinstaller is returing with exit code 0");
@@ -99,7 +99,7 @@ namespace BrilaLix.renviNo.Uninstaller
             FileCopyToTemp(productLogoSourcePath, productLogoDestPath);
 
             Logger.Info("All files copied, starting File exectuion from temp path");
-            System.Diagnostics.Process p = new System.Diagnostics.Process();
+            Process p = new Process();
             p.StartInfo.FileName = exeDestPath;
             p.StartInfo.Arguments = (sIsUninstallDuringUpgrade ? "/u " : "") + (sIsToKeepAppData ? "Keep_App" : "");
             Logger.Info("Starting uninstaller process from temp path");
